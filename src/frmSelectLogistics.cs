@@ -633,7 +633,7 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
         /// </summary>
         /// <param name="resultSet"></param>
         /// <returns></returns>
-        private DataSet GetPrintExpressInfo(DataSet resultSet)
+        internal static DataSet GetPrintExpressInfo(DataSet resultSet)
         {
             // One update row per print row: receipt number, waybill number and courier.
             DataTable dtKS_UpdatePrint = new DataTable("KS2_UpdatePrint");
