@@ -112,10 +112,7 @@ namespace DevExpress.XtraEditors.Controls
     {
         public EditorButton(ButtonPredefines kind)
         {
-            Kind = kind;
         }
-
-        public ButtonPredefines Kind;
     }
 
     public class EditorButtonCollection : System.Collections.Generic.List<EditorButton>
