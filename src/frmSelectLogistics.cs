@@ -215,12 +215,11 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
         }
 
         /// <summary>
-        /// Refuses a null selection and the refused courier id. Both checks compare against
-        /// EditValue rendered as a string.
+        /// Refuses a null or database-null selection and the refused courier id.
         /// </summary>
         private bool CheckBefore()
         {
-            if (this.lueLogistics.EditValue == null)
+            if (this.lueLogistics.EditValue == null || this.lueLogistics.EditValue == DBNull.Value)
             {
                 BusinessCommon.ShowMessage("请选择快递公司", "");
                 lueLogistics.Focus();

@@ -16,7 +16,8 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>
-    /// A drop-down list whose selected value is EditValue (null when nothing is selected).
+    /// A drop-down list whose selected value is EditValue; with nothing selected it is the null
+    /// (null or DBNull) it was last set to.
     /// </summary>
     public class LookUpEdit : ComboBox
     {
@@ -30,13 +31,16 @@ namespace DevExpress.XtraEditors
 
         public bool EnterMoveNextControl { get; set; }
 
+        private object _NullValue;
+
         public object EditValue
         {
-            get { return SelectedIndex < 0 ? null : SelectedValue; }
+            get { return SelectedIndex < 0 ? _NullValue : SelectedValue; }
             set
             {
                 if (value == null || value == System.DBNull.Value)
                 {
+                    _NullValue = value;
                     SelectedIndex = -1;
                 }
                 else
