@@ -146,7 +146,7 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
             try
             {
                 string lgcId =this.lueLogistics.EditValue.ToString();
-                string lgcName = this.lueLogistics.Text.ToString();
+                string lgcName = this.lueLogistics.Text;
                 // The courier is persisted before the waybill request, so a failed request still
                 // leaves the new courier stored on the receipt.
                 KS2_UnknownPuReceipt.UpdateReturnLogistics(UnknownPuReceiptID, lgcId);
@@ -271,10 +271,9 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
                 return false;
             }
             DataView dvToTable = new DataView(dt_Params);
-            DataTable distinctUserDt = null;
             // All labels in one job share a single printer identity, so more than one AppKey /
             // RealUserId / CpCode combination is refused.
-            distinctUserDt = dvToTable.ToTable(true, new string[] { "AppKey", "RealUserId", "CpCode" });
+            DataTable distinctUserDt = dvToTable.ToTable(true, new string[] { "AppKey", "RealUserId", "CpCode" });
             if (distinctUserDt.Rows.Count > 1)
             {
                 XtraMessageBox.Show("AppKey、Seller_ID、CpCode的组合不唯一!", "提示", MessageBoxButtons.OK,
@@ -438,10 +437,9 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
                 }
                 else if (GetStringTrimEnd(joItem["ValueType"]) == "3")
                 {
-                    DateTime nowDate = DateTime.Now;
                     // ValueType 3 uses the current time, with Value as the format string; it
                     // defaults to yyyy-MM-dd when empty.
-                    value = nowDate.ToString(string.IsNullOrEmpty(value) ? "yyyy-MM-dd" : value);
+                    value = DateTime.Now.ToString(string.IsNullOrEmpty(value) ? "yyyy-MM-dd" : value);
                 }
                 SellerDefinitonParameter sellerDefintionContent = new SellerDefinitonParameter();
                 // PrintType must parse as an int; a blank or non-numeric value throws.
@@ -496,9 +494,8 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
 
         private string MapConsigneeAddress(string province, string city, string district, string address)
         {
-            String sbAddres = string.Empty;
             // Leading and trailing dots and commas, both ASCII and full-width, are trimmed.
-            sbAddres = (address ?? string.Empty).Trim(new char[] { '.', ',', '，' });
+            String sbAddres = (address ?? string.Empty).Trim(new char[] { '.', ',', '，' });
             // An empty province always matches StartsWith, so nothing is prefixed in that case.
             if (!sbAddres.StartsWith(province)) //如果地址不是以省份开头，将完整收件地址加上省市区
             {
@@ -584,11 +581,10 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
             dtUnknownPuReceiptIDLists.Columns.Add("UnknownPuReceiptID");
             DataSet dsUnknownPuReceiptIDLists = new DataSet();
             dsUnknownPuReceiptIDLists.Tables.Add(dtUnknownPuReceiptIDLists);
-            bool isSF = false;
             string ConfigureIsSFAPI = Torvoza.KingShop.Common.Common.ReadAppSetting("isSFAPI");
             // The SF path is taken only when the isSFAPI setting is "true" in any letter case and
             // the courier name contains 顺丰.
-            isSF = ((!String.IsNullOrEmpty(ConfigureIsSFAPI)) && ConfigureIsSFAPI.ToUpper() == "TRUE") && lgcName.Contains("顺丰");
+            bool isSF = ((!String.IsNullOrEmpty(ConfigureIsSFAPI)) && ConfigureIsSFAPI.ToUpper() == "TRUE") && lgcName.Contains("顺丰");
             if (isSF)
             {
                 // Type 2 sends the SF API settings as an extra table; type 1 sends only the
