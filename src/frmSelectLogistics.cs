@@ -81,8 +81,8 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
             this.lueLogistics.EditValue = dr["物流公司编号"];
             // Once a waybill number exists, the courier is locked so the label and the stored
             // number stay on the same courier.
-            string str = dr["快递单"].ToString();
-            if (!string.IsNullOrEmpty(str))
+            string expressNo = dr["快递单"].ToString();
+            if (!string.IsNullOrEmpty(expressNo))
             {
                 this.lueLogistics.Enabled = false;
             }
@@ -240,10 +240,8 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
         /// <returns></returns>
         private bool CaiNiaoPrint(DataSet ds,string printerName, bool isPreview)
         {
-            // Both tables are looked up by name. If 打印商品 is missing, this gives null; only
-            // CaiNiaoPrint's parameter step and the SettingJson lookup can reach it.
+            // The goods table KS2_PrintGoods is read only by a SettingJson entry that names it.
             DataTable dtKS_Print = ds.Tables["KS2_Print"];
-            DataTable dtKS_PrintGoods = ds.Tables["KS2_PrintGoods"];
             //以子订单为单位构建出一条一条的数据行,key为父订单行，value为一条子订单的相关记录行
             IDictionary<DataRow, DataRow> printDataRows = new Dictionary<DataRow, DataRow>();
             //运单Api配置的参数，不包含系统内置的参数
@@ -391,7 +389,7 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
         /// 获取平台设置的特殊参数
         /// </summary>
         /// <returns></returns>
-        private List<SellerDefinitonParameter> GetSellerDefinitonContent(DataSet dsKS_Print, DataSet dsCaiNiaoParams, DataRow rowCaiNiaoPrintParameter, string RetailOrderID)
+        private List<SellerDefinitonParameter> GetSellerDefinitonContent(DataSet dsKS_Print, DataSet dsCaiNiaoParams, DataRow rowCaiNiaoPrintParameter, string unknownPuReceiptID)
         {
             // Returns null, not an empty list, when no SettingJson column or value exists.
             if (!rowCaiNiaoPrintParameter.Table.Columns.Contains("SettingJson"))
@@ -423,11 +421,11 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
                     // an unknown name throws.
                     if (dsKS_Print.Tables.Contains(valueFrom))
                     {
-                        rows = dsKS_Print.Tables[valueFrom].Select(string.Format("三无商品收退货单号='{0}'", RetailOrderID));
+                        rows = dsKS_Print.Tables[valueFrom].Select(string.Format("三无商品收退货单号='{0}'", unknownPuReceiptID));
                     }
                     else if (dsCaiNiaoParams.Tables.Contains(valueFrom))
                     {
-                        rows = dsCaiNiaoParams.Tables[valueFrom].Select(string.Format("UnknownPuReceiptID='{0}'", RetailOrderID));
+                        rows = dsCaiNiaoParams.Tables[valueFrom].Select(string.Format("UnknownPuReceiptID='{0}'", unknownPuReceiptID));
                     }
                     else
                     {
@@ -495,13 +493,13 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
         private string MapConsigneeAddress(string province, string city, string district, string address)
         {
             // Leading and trailing dots and commas, both ASCII and full-width, are trimmed.
-            String sbAddres = (address ?? string.Empty).Trim(new char[] { '.', ',', '，' });
+            String fullAddress = (address ?? string.Empty).Trim(new char[] { '.', ',', '，' });
             // An empty province always matches StartsWith, so nothing is prefixed in that case.
-            if (!sbAddres.StartsWith(province)) //如果地址不是以省份开头，将完整收件地址加上省市区
+            if (!fullAddress.StartsWith(province)) //如果地址不是以省份开头，将完整收件地址加上省市区
             {
-                sbAddres = province + city + district + sbAddres;
+                fullAddress = province + city + district + fullAddress;
             }
-            return sbAddres;
+            return fullAddress;
         }
 
 
@@ -614,10 +612,10 @@ namespace Torvoza.Kingshop.UnknownPuReceipt
             drOrderLists["UnknownPuReceiptID"] = unknownPuReceiptID;
             dtUnknownPuReceiptIDLists.Rows.Add(drOrderLists);
             // A non-empty return is an error message; it is shown and stops the print.
-            string ShowMessage = KS2_UnknownPuReceipt.FillUnknownExpressEBill(dsUnknownPuReceiptIDLists, eBilType).Result;
-            if (!string.IsNullOrEmpty(ShowMessage))
+            string errorMessage = KS2_UnknownPuReceipt.FillUnknownExpressEBill(dsUnknownPuReceiptIDLists, eBilType).Result;
+            if (!string.IsNullOrEmpty(errorMessage))
             {
-                BusinessCommon.ShowMessage(ShowMessage, "");
+                BusinessCommon.ShowMessage(errorMessage, "");
                 return false;
             }
             return true;
